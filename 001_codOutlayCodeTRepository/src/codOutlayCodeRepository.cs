@@ -1,11 +1,12 @@
 using System;
 using codOutlayCodeT.Interface;
 using codOutlayCodeT.Domain;
+using codOutlayCodeT.Interface.Repository;
 using MyLibrary;
 
 namespace codOutlayCodeT.Repository
 {
-    public class codOutlayCodeRepository : Core.Repository.GenericADORepository<codOutlayCode>, IDisposable //I인터페이스 상속받기
+    public class codOutlayCodeRepository : Core.Repository.GenericADORepository<codOutlayCode>, IDisposable, IcodOutlayCodeRepository //I인터페이스 상속받기
     {
 
         public codOutlayCodeRepository(string pConnectionString, string pProviderName)

@@ -5,13 +5,13 @@ namespace codOutlayCodeT.Interface.AutoMapperProfile
     public class codOutlayCodeProfile : Profile
     {
         /// <summary>
-        /// AutoMapper calls Configure when the profile is added; both directions go through the
+        /// AutoMapper runs this constructor when the profile is added; both directions go through the
         /// static Mapper, so each needs its own map.
         /// </summary>
-        protected override void Configure()
+        public codOutlayCodeProfile()
         {
-            Mapper.CreateMap<codOutlayCodeT.Domain.codOutlayCode, codOutlayCodeT.Domain.DTOs.codOutlayCodeDTO>();
-            Mapper.CreateMap<codOutlayCodeT.Domain.DTOs.codOutlayCodeDTO, codOutlayCodeT.Domain.codOutlayCode>();
+            CreateMap<codOutlayCodeT.Domain.codOutlayCode, codOutlayCodeT.Domain.DTOs.codOutlayCodeDTO>();
+            CreateMap<codOutlayCodeT.Domain.DTOs.codOutlayCodeDTO, codOutlayCodeT.Domain.codOutlayCode>();
         }
 
     }
