@@ -11,16 +11,18 @@ using Xunit;
 namespace codOutlayCodeT.Tests
 {
     /// <summary>
-    /// Plays the host once for all tests: starts the SQL Server stand-in on the configured port
-    /// and registers the AutoMapper profile.
+    /// Plays the web host once for all tests: reads the connection string from Web.config, starts
+    /// the SQL Server stand-in on its port and registers the AutoMapper profile.
     /// </summary>
     public class StandIn : IDisposable
     {
-        public static readonly string ConnectionString = ConfigurationManager.ConnectionStrings["DefaultConnection"].ConnectionString;
+        public static string ConnectionString { get; private set; }
         private readonly Process _server;
 
         public StandIn()
         {
+            SetHttpContext();
+            ConnectionString = ConfigurationManager.ConnectionStrings["DefaultConnection"].ConnectionString;
             string port = new SqlConnectionStringBuilder(ConnectionString).DataSource.Split(',')[1];
             _server = Process.Start(new ProcessStartInfo("mono", "SqlServer.exe " + port + " schema.sql")
             {
@@ -33,10 +35,14 @@ namespace codOutlayCodeT.Tests
         }
 
         /// <summary>
-        /// The web host's request, whose Server the drop-downs read.
+        /// The web host's request, whose Server the drop-downs read. Like an ASP.NET host it marks
+        /// the domain as hosted at this folder, where Mono's web configuration then finds Web.config.
         /// </summary>
         public static void SetHttpContext()
         {
+            AppDomain.CurrentDomain.SetData(".:!MonoAspNetHostedApp!:.", "yes");
+            AppDomain.CurrentDomain.SetData(".appVPath", "/");
+            AppDomain.CurrentDomain.SetData(".appPath", AppDomain.CurrentDomain.BaseDirectory);
             HttpContext.Current = new HttpContext(new HttpRequest("", "http://localhost/", ""), new HttpResponse(TextWriter.Null));
         }
 
