@@ -4,6 +4,7 @@ using codOutlayCodeT.Repository;
 using codOutlayCodeT.Service;
 using System;
 using System.Collections.Generic;
+using System.Data.SqlClient;
 using System.Linq;
 using Xunit;
 
@@ -28,6 +29,7 @@ namespace codOutlayCodeT.Tests
         {
             Add("1101", 110, "Rent");
             Assert.Equal("Rent", _service.SelectAllData().Single(x => x.oulOutlayCode == "1101").oulOutlayName);
+            Assert.Throws<SqlException>(() => _service.NewData(new codOutlayCodeDTO { oulOutlayCode = "1101", codCodeVer = 110 }));
         }
 
         [Fact]
