@@ -1,7 +1,17 @@
+using codOutlayCodeT.Domain;
 using AutoMapper;
+using Core;
+using codOutlayCodeT.Domain.DTOs;
+
 
 namespace codOutlayCodeT.Interface.AutoMapperProfile
 {
+    using AutoMapper;
+
+    /// <summary>
+    /// AutoMapper profile registering both mapping directions between codOutlayCode and
+    /// codOutlayCodeDTO.
+    /// </summary>
     public class codOutlayCodeProfile : Profile
     {
         /// <summary>
@@ -10,9 +20,11 @@ namespace codOutlayCodeT.Interface.AutoMapperProfile
         /// </summary>
         public codOutlayCodeProfile()
         {
-            CreateMap<codOutlayCodeT.Domain.codOutlayCode, codOutlayCodeT.Domain.DTOs.codOutlayCodeDTO>();
-            CreateMap<codOutlayCodeT.Domain.DTOs.codOutlayCodeDTO, codOutlayCodeT.Domain.codOutlayCode>();
-        }
+            CreateMap<codOutlayCode, codOutlayCodeDTO>();
+            // The reverse map is declared separately, since CreateMap only configures one
+            // direction.
+            CreateMap<codOutlayCodeDTO, codOutlayCode>();
 
+        }
     }
 }
