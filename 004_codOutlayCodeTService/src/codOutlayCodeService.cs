@@ -144,7 +144,7 @@ namespace codOutlayCodeT.Service
                     var intErrorCount = 1;
 
                     #region Check Value
-            if (string.IsNullOrEmpty(pDataModel.oulOutlayCode.ToString()))
+            if (string.IsNullOrEmpty(pDataModel.oulOutlayCode))
             {
                 strError = strError + (!string.IsNullOrEmpty(strError) ? Environment.NewLine : string.Empty) + string.Format("{0}. oulOutlayCode不得為空！", intErrorCount.ToString()); 
                 intErrorCount++;
