@@ -33,7 +33,7 @@ namespace codOutlayCodeT.Tests
         }
 
         [Fact]
-        public void NewData_refuses_an_empty_key_with_a_numbered_message_or_a_null_key_and_takes_no_null_model()
+        public void NewData_refuses_an_empty_or_null_key_with_a_numbered_message_and_takes_no_null_model()
         {
             var e = Assert.Throws<Exception>(() => _service.NewData(new codOutlayCodeDTO { oulOutlayCode = "", codCodeVer = 110 }));
             Assert.Equal("1. oulOutlayCode不得為空！", e.Message);
