@@ -33,7 +33,6 @@ namespace codOutlayCodeT.Service
         {
             using (TransactionScope ts = new TransactionScope())
             {
-                var transaction = System.Transactions.Transaction.Current;
                 int intNum = 0;
 
                 try
