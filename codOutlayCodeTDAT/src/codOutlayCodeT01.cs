@@ -51,7 +51,7 @@ namespace codOutlayCodeT.DAT
                 int intSystemNo;
 
                 //得到編碼序號
-                strSystemNo = ToolsFun.MsDbFun.GetDbTableYearInc("actWay", "acwYear", Convert.ToInt32(tmpDefault_Year), "acwNo", 1, false, ref Conn, ref SqlTrans).ToString();
+                strSystemNo = ToolsFun.MsDbFun.GetDbTableYearInc("actWay", "acwYear", tmpDefault_Year, "acwNo", 1, false, ref Conn, ref SqlTrans).ToString();
                 intSystemNo = int.Parse(strSystemNo);
 
 
