@@ -49,7 +49,7 @@ namespace codOutlayCodeT.Example
             stopped.oulStopFlag = "1";
             stopped.oulStopDate = DateTime.Today.AddMonths(-1);
             added += service.NewData(stopped);
-            Console.WriteLine("J1 NewData: " + added + " codes added");
+            Console.WriteLine("NewData: " + added + " codes added");
             using (var conn = new SqlConnection(connectionString))
             using (var cmd = new SqlCommand("INSERT INTO actAccCode (accDepCode, accCodeVer, accOutlayCode, accChildCnt) VALUES (@dep, @ver, @code, 0)", conn))
             {
@@ -62,11 +62,11 @@ namespace codOutlayCodeT.Example
 
             var taxi = service.SelectDataByKeys("72302", 109).Single();
             taxi.oulOutlayName = "Taxi fares";
-            Console.WriteLine("J2 EditData 72302: " + service.EditData(taxi, "72302", 109) + ", name now " + service.SelectDataByKeys("72302", 109).Single().oulOutlayName);
+            Console.WriteLine("EditData 72302: " + service.EditData(taxi, "72302", 109) + ", name now " + service.SelectDataByKeys("72302", 109).Single().oulOutlayName);
 
             int total;
             var page = service.SelectDataWithSearchByPage(new Dictionary<string, string> { { "oulOutlayCode", "72" } }, "A.oulOutlayCode DESC", 0, 2, out total);
-            Console.WriteLine("J3 SelectDataWithSearchByPage code like 72, page 1 of 2 rows: " + string.Join(", ", page.Select(x => x.oulOutlayCode)) + " of " + total);
+            Console.WriteLine("SelectDataWithSearchByPage code like 72, page 1 of 2 rows: " + string.Join(", ", page.Select(x => x.oulOutlayCode)) + " of " + total);
             try
             {
                 service.SelectDataWithSearchByPage(null, "1; DROP TABLE codOutlayCode", 0, 2, out total);
@@ -76,18 +76,18 @@ namespace codOutlayCodeT.Example
                 Console.WriteLine("    an order that is not plain columns: " + e.GetType().Name);
             }
 
-            Console.WriteLine("J4 SelectAllData: " + string.Join(", ", service.SelectAllData().Select(x => x.oulOutlayCode + "/" + x.codCodeVer)));
-            Console.WriteLine("J5 SelectDataByKeys 72301/109: " + service.SelectDataByKeys("72301", 109).Single().oulOutlayName);
+            Console.WriteLine("SelectAllData: " + string.Join(", ", service.SelectAllData().Select(x => x.oulOutlayCode + "/" + x.codCodeVer)));
+            Console.WriteLine("SelectDataByKeys 72301/109: " + service.SelectDataByKeys("72301", 109).Single().oulOutlayName);
             IcodOutlayCodeService deleting = service;
-            Console.WriteLine("J6 DeleteDataByKeys 2801/110: " + deleting.DeleteDataByKeys("2801", 110) + ", versions of 2801 left: "
+            Console.WriteLine("DeleteDataByKeys 2801/110: " + deleting.DeleteDataByKeys("2801", 110) + ", versions of 2801 left: "
                 + string.Join(", ", service.SelectAllData().Where(x => x.oulOutlayCode == "2801").Select(x => x.codCodeVer)));
 
-            Console.WriteLine("J7 getSystemNo 2026: " + biz.getSystemNo(2026, connectionString) + ", then " + biz.getSystemNo(2026, connectionString)
+            Console.WriteLine("getSystemNo 2026: " + biz.getSystemNo(2026, connectionString) + ", then " + biz.getSystemNo(2026, connectionString)
                 + "; 2027: " + biz.getSystemNo(2027, connectionString));
-            Console.WriteLine("J8 kind 1: " + Codes(biz.getOulayDataForKind1(109)) + "; kind 2: " + Codes(biz.getOulayDataForKind2(109))
+            Console.WriteLine("kind 1: " + Codes(biz.getOulayDataForKind1(109)) + "; kind 2: " + Codes(biz.getOulayDataForKind2(109))
                 + "; neither: " + Codes(biz.getOulayDataForKindNot12(109)) + "; all: " + Codes(biz.getOulayDataForKindNotALL(109)));
-            Console.WriteLine("J9 drop-down under 723: " + string.Join(" | ", biz.getoulayJSONStringbyoutlayCode("723", 109, 2).Select(x => x.IText + (x.IsCannSelect ? " (selectable)" : ""))));
-            Console.WriteLine("J10 usage codes of D1 for 04: " + string.Join(" | ", biz.getoulayJSONStringbyoutlayCode_For_CDGBCE("04", "D1", 109).Select(x => x.IText)));
+            Console.WriteLine("drop-down under 723: " + string.Join(" | ", biz.getoulayJSONStringbyoutlayCode("723", 109, 2).Select(x => x.IText + (x.IsCannSelect ? " (selectable)" : ""))));
+            Console.WriteLine("usage codes of D1 for 04: " + string.Join(" | ", biz.getoulayJSONStringbyoutlayCode_For_CDGBCE("04", "D1", 109).Select(x => x.IText)));
         }
 
         private static codOutlayCodeDTO Code(string code, int levelEnd, int childCnt, string name, int ver = 109)

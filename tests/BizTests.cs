@@ -11,7 +11,8 @@ using Xunit;
 namespace codOutlayCodeT.Tests
 {
     /// <summary>
-    /// J7 to J10 through codOutlayCodeTBase01 on the stand-in, each on a code version of its own.
+    /// System numbers, kind lists and drop-downs through codOutlayCodeTBase01 on the stand-in,
+    /// each on a code version of its own.
     /// </summary>
     [Collection("StandIn")]
     public class BizTests

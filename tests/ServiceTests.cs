@@ -11,8 +11,8 @@ using Xunit;
 namespace codOutlayCodeT.Tests
 {
     /// <summary>
-    /// J1 to J6 through codOutlayCodeService over codOutlayCodeRepository on the stand-in. Each test
-    /// uses codes of its own.
+    /// Add, edit, search, list, read and delete through codOutlayCodeService over codOutlayCodeRepository
+    /// on the stand-in. Each test uses codes of its own.
     /// </summary>
     [Collection("StandIn")]
     public class ServiceTests
