@@ -46,8 +46,7 @@ namespace codOutlayCodeT.Biz
 
 
         /// <summary>
-        /// Unlike getOulayDataForKindNot12, the exclusion here is left entirely to
-        /// codOutlayCodeT01.
+        /// outlayKind , all: every code of the version, with no code family left out.
         /// </summary>
         public DataTable getOulayDataForKindNotALL(int tmpYear)
         {
@@ -61,8 +60,8 @@ namespace codOutlayCodeT.Biz
         /// </summary>
         public List<codOutlayCodeT01.DDLOutlayCodeItem> getoulayJSONStringbyoutlayCode(string tmptsbOutlayCode , int tmpYear , int tmpoulLevelEnd)
         {
-            // An empty tmptsbOutlayCode returns the top-level codes; tmpoulLevelEnd is passed
-            // through unchanged.
+            // An empty tmptsbOutlayCode names no stored code, so it returns null; tmpoulLevelEnd is
+            // passed through unchanged.
             return new codOutlayCodeT01().getoulayJSONStringbyoutlayCode(tmptsbOutlayCode, tmpYear, tmpoulLevelEnd);
         }
 
